@@ -1,0 +1,20 @@
+namespace KactusDiscovery
+{
+    using System.ServiceModel;
+
+    /// <summary>
+    /// Opens the WCF channel to the remote service at net.tcp://{valueA}:{valueB}/KAcPrpicWCF.
+    /// KAcPrpic keeps the two values and builds a new wrapper when it reconnects.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            var binding = new NetTcpBinding(SecurityMode.None);
+            var address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KAcPrpicWCF");
+            Channel = new ChannelFactory<T>(binding, address).CreateChannel();
+        }
+    }
+}
