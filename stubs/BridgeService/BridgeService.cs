@@ -9,12 +9,15 @@ namespace KAcPrpicBD.BridgeService
     using System.Linq;
     using System.Runtime.Serialization;
     using System.ServiceModel;
+    using System.ServiceModel.Channels;
     using System.ServiceModel.Description;
+    using System.ServiceModel.Dispatcher;
     using System.Threading;
+    using System.Xml;
     using Mono.Data.Sqlite;
     using KAcPrpicBD.ServiceReference;
 
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class BridgeService : IBridgeServiceContract
     {
         private static readonly SqliteConnection db = new SqliteConnection("Data Source=:memory:");
@@ -32,6 +35,7 @@ namespace KAcPrpicBD.BridgeService
                 operacion.Behaviors.Remove<DataContractSerializerOperationBehavior>();
                 operacion.Behaviors.Add(new SerializadorConTipos(operacion));
             }
+            endpoint.Behaviors.Add(new Correlacion());
             host.Open();
             Console.WriteLine("BridgeService escuchando en " + endpoint.Address);
             Thread.Sleep(Timeout.Infinite);
@@ -56,24 +60,44 @@ namespace KAcPrpicBD.BridgeService
             }
         }
 
+        /// <summary>
+        /// Mono sends a fault without RelatesTo, and the .NET client can match no reply to its
+        /// request without it: the request's MessageId is put there.
+        /// </summary>
+        private class Correlacion : IEndpointBehavior, IDispatchMessageInspector
+        {
+            public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+            {
+                return request.Headers.MessageId;
+            }
+
+            public void BeforeSendReply(ref Message reply, object correlationState)
+            {
+                if (reply.Headers.RelatesTo == null)
+                    reply.Headers.RelatesTo = (UniqueId)correlationState;
+            }
+
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+                endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+            }
+
+            public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
+            public void Validate(ServiceEndpoint endpoint) { }
+        }
+
         #region Base de datos
         /// <summary>
         /// Runs the work on the shared database for a logged-in session; any error of the work
-        /// reaches the client as a FaultException with its message.
+        /// reaches the client as a FaultException with its message (IncludeExceptionDetailInFaults).
         /// </summary>
         private T Sesion<T>(Func<T> trabajo)
         {
             if (usuario == null)
                 throw new FaultException("No hay sesión: llame primero a ProgramLogin");
-            try
-            {
-                lock (db)
-                    return trabajo();
-            }
-            catch (Exception ex) when (!(ex is FaultException))
-            {
-                throw new FaultException(ex.Message);
-            }
+            lock (db)
+                return trabajo();
         }
 
         private static SqliteCommand Comando(string sql, object[] valores)
@@ -142,7 +166,7 @@ namespace KAcPrpicBD.BridgeService
                 pDataOUT = Sesion(() => Ejecutar((string)pDataIN[0], pDataIN.Skip(1).ToArray(), -1));
                 return 0;
             }
-            catch (FaultException ex) when (usuario != null)
+            catch (SqliteException ex)
             {
                 pDataOUT = new object[0];
                 pStError = ex.Message;
@@ -150,10 +174,14 @@ namespace KAcPrpicBD.BridgeService
             }
         }
 
+        /// <summary>
+        /// The contract declares no known types for this operation, so the table names travel as
+        /// one string, separated by commas.
+        /// </summary>
         public object AS_GetProviderNames()
         {
-            return Sesion(() => Ejecutar("select name from sqlite_master where type = 'table'", null, -1)
-                                .Select(fila => ((object[])fila)[0]).ToArray());
+            return Sesion(() => string.Join(",", Ejecutar("select name from sqlite_master where type = 'table'", null, -1)
+                                                 .Select(fila => ((object[])fila)[0])));
         }
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
