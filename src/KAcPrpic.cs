@@ -43,27 +43,29 @@ namespace KAcPrpicBD
 
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver values and replays the last login. A
-        /// login result of 1 is raised as a COMException carrying the service's error text. It
+        /// failed login is raised as a COMException carrying its error text. It
         /// needs Set_Appserver and ProgramLogin to have run first, or it reconnects with null
         /// values.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // A communication failure during this login returns 0 rather than 1, so the caller's
-            // single retry then runs on the new channel without a confirmed session.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A communication failure or timeout during this login returns 0 with the output set to
+            // 0 rather than the service's array, and is raised as well.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
         #region IKAcPrpic Members
         /// <summary>
-        /// The two values are kept so a reconnect can reach the same server. Calling this drops the
-        /// reference to the previous channel without closing it.
+        /// The two values are kept so a reconnect can reach the same server. The previous channel is
+        /// aborted, which releases its connection.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IBridgeServiceContract>(valueA, valueB).Channel;
         }
 
@@ -71,8 +73,9 @@ private void OnChannelFaulted(object sender, EventArgs e)
         {
         }
         /// <summary>
-        /// Retries once after a communication failure or timeout. A second failure inside the catch
-        /// is not caught again and leaves as the raw exception.
+        /// Retries once after a communication failure. A timeout is not retried, as the service may
+        /// already have applied the delta. A second failure inside the catch is not caught again and
+        /// leaves as the raw exception.
         /// </summary>
         public object AS_ApplyUpdates(String ProviderName, Object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -103,12 +106,7 @@ private void OnChannelFaulted(object sender, EventArgs e)
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                var RS = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (RS != null)
-                    return RS;
-                else
-                    return DBNull.Value;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -315,9 +313,9 @@ private void OnChannelFaulted(object sender, EventArgs e)
         }
         #endregion IKAcPrpic Members
         /// <summary>
-        /// Returns the service result code; InicializaServer treats 1 as failure. The input must be
-        /// object[]. It is stored before the call so a failed login is still what gets replayed on
-        /// the next reconnect.
+        /// Returns the service result code; InicializaServer treats 1, and a communication failure,
+        /// as failure. The input must be object[]. It is stored before the call so a failed login is
+        /// still what gets replayed on the next reconnect.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -524,8 +522,8 @@ private void OnChannelFaulted(object sender, EventArgs e)
         }
 
         /// <summary>
-        /// Retries once after a communication failure or timeout. The SQL may run twice if the
-        /// first request reached the server.
+        /// Retries once after a communication failure, so the SQL may run twice if the first request
+        /// reached the server. A timeout is not retried, as the service may already have run it.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -552,11 +550,7 @@ private void OnChannelFaulted(object sender, EventArgs e)
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                arraydatain = (object[])(pDataIN);
-                int Result = com.EjecutarSQL(arraydatain, out pArrOUT, out pStError);
-                pDataOUT = pArrOUT;
-                return Result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -2,7 +2,11 @@ namespace KAcPrpicBD.Tests
 {
     using System;
     using System.Linq;
+    using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.ServiceModel;
+    using System.Threading;
+    using System.Threading.Tasks;
     using Xunit;
 
     public class KAcPrpicTests : IClassFixture<Servicio>
@@ -16,7 +20,7 @@ namespace KAcPrpicBD.Tests
             this.servicio = servicio;
         }
 
-        private static object[] Sql(KAcPrpic kactus, params object[] sqlYValores)
+        internal static object[] Sql(KAcPrpic kactus, params object[] sqlYValores)
         {
             Assert.Equal(0, kactus.EjecutarSQL(sqlYValores, out var filas, out var error));
             Assert.Equal("", error);
@@ -204,5 +208,46 @@ namespace KAcPrpicBD.Tests
             Assert.Equal(error, Assert.Throws<COMException>(() => kactus.EjecutarSQL(new object[] { "select 1" }, out _, out _)).Message);
         }
         #endregion
+    }
+
+    /// <summary>
+    /// On a service of its own: under Mono a new connection made right after a call of this
+    /// process timed out may wait out the one-minute open timeout.
+    /// </summary>
+    public class KAcPrpicTimeoutTests : IClassFixture<Servicio>
+    {
+        private readonly Servicio servicio;
+
+        public KAcPrpicTimeoutTests(Servicio servicio)
+        {
+            this.servicio = servicio;
+        }
+
+        private KAcPrpic ConectaConTimeoutCorto()
+        {
+            var kactus = servicio.Conecta();
+            ((IContextChannel)typeof(KAcPrpic).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+            return kactus;
+        }
+
+        [Fact]
+        public async Task Tras_un_timeout_EjecutarSQL_y_AS_ApplyUpdates_no_repiten_el_cambio()
+        {
+            var kactus = servicio.Conecta();
+            var otra = servicio.Conecta();
+            var sql = ConectaConTimeoutCorto();
+            var delta = ConectaConTimeoutCorto();
+            KAcPrpicTests.Sql(kactus, "create table lento_t(a)");
+            // The other session holds the service's database for seconds, so both calls time out
+            // after the service has received them, and it runs them once the database is free.
+            var ocupada = Task.Run(() => KAcPrpicTests.Sql(otra, "with recursive c(x) as (select 1 union all select x + 1 from c where x < 20000000) select count(*) from c"));
+            Thread.Sleep(300);
+            Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "insert into lento_t values(1)" }, out _, out _));
+            object owner = null;
+            Assert.Throws<COMException>(() => delta.AS_ApplyUpdates("lento_t", new object[] { new object[] { 2 } }, -1, out _, ref owner));
+            await ocupada;
+            Thread.Sleep(300);
+            Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, KAcPrpicTests.Sql(kactus, "select * from lento_t order by a"));
+        }
     }
 }
