@@ -12,7 +12,7 @@ namespace KAcPrpicBD
     [Guid("A1ECAE4F-C764-48F9-82A1-6E73B0FDF15A")]
     public interface IKAcPrpic
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -29,8 +29,8 @@ namespace KAcPrpicBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         /// <summary>
         /// User-facing text for a lost session, appended after the exception type name on timeout
         /// and on some communication failures.
@@ -49,7 +49,7 @@ namespace KAcPrpicBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // A communication failure or timeout during this login returns 0 with the output set to
             // 0 rather than the service's array, and is raised as well.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
@@ -60,13 +60,13 @@ namespace KAcPrpicBD
         /// The two values are kept so a reconnect can reach the same server. The previous channel is
         /// aborted, which releases its connection.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<IBridgeServiceContract>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IBridgeServiceContract>(servidor, puerto).Channel;
         }
 
 private void OnChannelFaulted(object sender, EventArgs e)
