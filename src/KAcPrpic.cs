@@ -128,8 +128,7 @@ private void OnChannelFaulted(object sender, EventArgs e)
             if (Params is DBNull)
                 Params = "";
             object[] arraydatain;
-            // The DBNull check is redundant here because DBNull was already replaced above.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 arraydatain = (object[])Params;
             else
             {
