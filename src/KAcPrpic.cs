@@ -69,7 +69,7 @@ namespace KAcPrpicBD
             com = new KactusDiscovery.ServiceWrapper<IBridgeServiceContract>(servidor, puerto).Channel;
         }
 
-private void OnChannelFaulted(object sender, EventArgs e)
+        private void OnChannelFaulted(object sender, EventArgs e)
         {
         }
         /// <summary>
